@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using Microsoft.Win32;
 using WelvoZa;
@@ -78,9 +79,12 @@ namespace MiveLor.Tests
         public void RegisterUninstallWritesTheEntryAndAutostartOnlyWhenAsked()
         {
             string dir = Run.TempDir(), exe = Path.Combine(dir, "MiveLor_Restoran.exe");
-            try {
+            Action clear = () => {
                 Registry.CurrentUser.DeleteSubKeyTree(UninstallKey, false);
                 using (var run = Registry.CurrentUser.CreateSubKey(RunKey)) run.DeleteValue("MiveLor_restaurant", false);
+            };
+            try {
+                clear();
                 Program.RegisterUninstall(dir, false);
                 using (var run = Registry.CurrentUser.OpenSubKey(RunKey)) Assert.Null(run.GetValue("MiveLor_restaurant"));
                 Program.RegisterUninstall(dir, true);
@@ -92,10 +96,7 @@ namespace MiveLor.Tests
                 }
                 using (var run = Registry.CurrentUser.OpenSubKey(RunKey))
                     Assert.Equal("\"" + exe + "\" --background", run.GetValue("MiveLor_restaurant"));
-            } finally {
-                Registry.CurrentUser.DeleteSubKeyTree(UninstallKey, false);
-                using (var run = Registry.CurrentUser.CreateSubKey(RunKey)) run.DeleteValue("MiveLor_restaurant", false);
-            }
+            } finally { clear(); }
         }
     }
 }
