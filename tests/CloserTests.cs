@@ -13,8 +13,8 @@ namespace MiveLor.Tests
             free.Start();
             int port = ((IPEndPoint)free.LocalEndpoint).Port;
             free.Stop();
-            using (var app = Run.StandIn(Run.Exe("MiveLor_Restoran.exe"), port))
-            using (var closer = Run.Mono(Run.Exe("MiveLor_Restoran_Kapat.exe"), "--port 0 --port " + port)) {
+            using (var app = Run.StandIn(port))
+            using (var closer = Run.Mono("MiveLor_Restoran_Kapat.exe", "--port 0 --port " + port)) {
                 try {
                     Assert.True(app.WaitForExit(15000), "the app was not shut down");
                     Assert.Equal("shutdown requested", app.StandardOutput.ReadLine());

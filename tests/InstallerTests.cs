@@ -13,7 +13,7 @@ namespace MiveLor.Tests
 
         static int Install(string args, string home, out string stderr)
         {
-            using (var p = Run.Mono(Run.Exe("MiveLor_Restoran_Kurulum.exe"), args, home)) {
+            using (var p = Run.Mono("MiveLor_Restoran_Kurulum.exe", args, home)) {
                 stderr = p.StandardError.ReadToEnd();
                 p.WaitForExit();
                 return p.ExitCode;
@@ -43,7 +43,7 @@ namespace MiveLor.Tests
         [Fact]
         public void SilentInstallStopsTheRunningApp()
         {
-            using (var app = Run.StandIn(Run.Exe("MiveLor_Restoran.exe"), 3000)) {
+            using (var app = Run.StandIn(3000)) {
                 string err;
                 Assert.Equal(0, Install("/S /NOREG /D=" + Run.TempDir(), Run.TempDir(), out err));
                 Assert.True(app.HasExited);

@@ -13,11 +13,6 @@ namespace MiveLor.Tests
     /// <summary>Starts the built programs under mono, as a user would.</summary>
     internal static class Run
     {
-        public static string Exe(string name)
-        {
-            return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, name);
-        }
-
         public static string TempDir()
         {
             string dir = Path.Combine(Path.GetTempPath(), "mivelor-test-" + Guid.NewGuid().ToString("N"));
@@ -25,9 +20,13 @@ namespace MiveLor.Tests
             return dir;
         }
 
-        /// <summary>A home of its own keeps Mono's file registry of the run apart from the user's.</summary>
-        public static Process Mono(string exePath, string args, string home = null)
+        /// <summary>
+        /// Runs one of the built exes, copied beside the tests. A home of its own keeps Mono's file
+        /// registry of the run apart from the user's.
+        /// </summary>
+        public static Process Mono(string exeName, string args, string home = null)
         {
+            string exePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, exeName);
             var psi = new ProcessStartInfo("mono", "\"" + exePath + "\" " + args) {
                 UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true
             };
@@ -36,9 +35,9 @@ namespace MiveLor.Tests
         }
 
         /// <summary>Starts the app stand-in and returns once it listens.</summary>
-        public static Process StandIn(string exePath, int port)
+        public static Process StandIn(int port)
         {
-            Process p = Mono(exePath, "--port " + port);
+            Process p = Mono("MiveLor_Restoran.exe", "--port " + port);
             Assert.Contains("listening", p.StandardOutput.ReadLine());
             return p;
         }

@@ -1,6 +1,6 @@
 /*
- * Windows look-and-feel helpers for the installer: per-monitor DPI awareness, a dark title bar
- * and the sidebar logo. The Windows calls fail quietly where user32 or dwmapi is not there, so
+ * Windows look-and-feel helpers for the installer: DPI awareness, a dark title bar and the
+ * sidebar logo. The Windows calls fail quietly where user32 or dwmapi is not there, so
  * the installer still runs, only without the effect.
  */
 using System;
