@@ -75,6 +75,9 @@ namespace MiveLor.Tests
 
                 txtDir.Text = dir;
                 next.PerformClick();
+                // The title-bar close box is refused while files are installed.
+                wizard.Close();
+                Assert.True(wizard.Visible);
                 Pump(() => Step == 4);
                 Assert.Equal(4, Step);
                 Assert.Equal(5, log.Items.Count);

@@ -48,7 +48,7 @@ namespace WelvoZa {
             } catch { }
 
             try {
-                string dir = Path.GetFullPath(targetDir).TrimEnd('\\').ToLowerInvariant();
+                string dir = Path.GetFullPath(targetDir).TrimEnd(Path.DirectorySeparatorChar).ToLowerInvariant() + Path.DirectorySeparatorChar;
                 string exeName = Path.GetFileNameWithoutExtension("MiveLor_Restoran.exe");
                 // Main app processes are matched by name alone, wherever they run from. Each one
                 // gets a window-close request and 1.2 s to exit before it is killed.

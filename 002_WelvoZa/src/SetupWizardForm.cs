@@ -109,6 +109,9 @@ namespace WelvoZa {
                 if (MessageBox.Show("Kurulumdan çıkmak istiyor musunuz?", "MiveLor Pro Restoran", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes) { this.Close(); }
             };
             footer.Controls.Add(btnCancel);
+            // The title-bar close box is refused during installation too, so the install thread's
+            // BeginInvoke calls always find the form.
+            this.FormClosing += (s, e) => { if (step == 3) e.Cancel = true; };
             // x = 232 matches the sidebar width, and the 66 pixel height is the y offset NewPage
             // uses, so header and pages line up.
             Panel headerPanel = new Panel { Location = new Point(232, 0), Size = new Size(508, 66), BackColor = Color.FromArgb(248, 250, 252) };
