@@ -30,7 +30,7 @@ namespace CydaVan
                 req.Timeout = 3000;
                 // GetResponse throws on an error status as well as on network failure, so the next
                 // line runs only after a success reply.
-                using (var resp = (HttpWebResponse)req.GetResponse()) { }
+                using (req.GetResponse()) { }
                 MessageBox.Show("MiveLor Pro Restoran güvenli şekilde kapatıldı.", "MiveLor Pro Restoran", MessageBoxButtons.OK, MessageBoxIcon.Information);
             } catch {
                 MessageBox.Show("MiveLor Pro Restoran zaten kapalı görünüyor.", "MiveLor Pro Restoran", MessageBoxButtons.OK, MessageBoxIcon.Information);
